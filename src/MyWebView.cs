@@ -11,7 +11,6 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Webkit;
 using Android.Widget;
-using Java.Util;
 using Plugin.CurrentActivity;
 using System;
 using System.Threading.Tasks;

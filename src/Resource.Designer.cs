@@ -3,6 +3,252 @@
 namespace WebShell {
 	public partial class Resource {
 		
+		public class Attribute {
+			
+			public const int toolbarButtonStyle = 2130772481;
+			
+			static Attribute()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Attribute()
+			{
+			}
+		}
+		
+		public class Drawable {
+			
+			public const int file = 2130837504;
+			
+			public const int file_black = 2130837505;
+			
+			public const int folder = 2130837506;
+			
+			public const int folder_orange = 2130837507;
+			
+			public const int icon = 2130837508;
+			
+			public const int media_play = 2130837509;
+			
+			public const int media_play_grey = 2130837510;
+			
+			public const int play_black = 2130837511;
+			
+			public const int redo_black = 2130837512;
+			
+			public const int select_black = 2130837513;
+			
+			public const int trash_icon = 2130837514;
+			
+			public const int trash_icon_white = 2130837515;
+			
+			public const int undo_black = 2130837516;
+			
+			static Drawable()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Drawable()
+			{
+			}
+		}
+		
+		public class Menu {
+			
+			public const int menu_code = 2131558400;
+			
+			public const int menu_debug = 2131558401;
+			
+			static Menu()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Menu()
+			{
+			}
+		}
+		
+		public class Style {
+			
+			public const int AppTheme = 2131361792;
+			
+			public const int AppTheme_Dark = 2131361793;
+			
+			public const int Theme_NoTitleBarActivity = 2131361794;
+			
+			static Style()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Style()
+			{
+			}
+		}
+		
+		public partial class Styleable {
+			
+			public static int[] ActionBar;
+			
+			public static int[] ActionBarLayout;
+			
+			public static int[] ActionMenuItemView;
+			
+			public static int[] ActionMode;
+			
+			public static int[] ActivityChooserView;
+			
+			public static int[] AdsAttrs;
+			
+			public static int[] AlertDialog;
+			
+			public static int[] AnimatedStateListDrawableCompat;
+			
+			public static int[] AnimatedStateListDrawableItem;
+			
+			public static int[] AnimatedStateListDrawableTransition;
+			
+			public static int[] AppBarLayout;
+			
+			public static int[] AppBarLayoutStates;
+			
+			public static int[] AppBarLayout_Layout;
+			
+			public static int[] AppCompatImageView;
+			
+			public static int[] AppCompatSeekBar;
+			
+			public static int[] AppCompatTextHelper;
+			
+			public static int[] AppCompatTextView;
+			
+			public static int[] AppCompatTheme;
+			
+			public static int[] BezelImageView;
+			
+			public static int[] BottomAppBar;
+			
+			public static int[] BottomNavigationView;
+			
+			public static int[] BottomSheetBehavior_Layout;
+			
+			public static int[] ButtonBarLayout;
+			
+			public static int[] CardView;
+			
+			public static int[] Chip;
+			
+			public static int[] ChipGroup;
+			
+			public static int[] CollapsingToolbarLayout;
+			
+			public static int[] CollapsingToolbarLayout_Layout;
+			
+			public static int[] ColorStateListItem;
+			
+			public static int[] CompoundButton;
+			
+			public static int[] CoordinatorLayout;
+			
+			public static int[] CoordinatorLayout_Layout;
+			
+			public static int[] DesignTheme;
+			
+			public static int[] DrawerArrowToggle;
+			
+			public static int[] FloatingActionButton;
+			
+			public static int[] FloatingActionButton_Behavior_Layout;
+			
+			public static int[] FlowLayout;
+			
+			public static int[] FontFamily;
+			
+			public static int[] FontFamilyFont;
+			
+			public static int[] ForegroundLinearLayout;
+			
+			public static int[] GradientColor;
+			
+			public static int[] GradientColorItem;
+			
+			public static int[] Iconics;
+			
+			public static int[] IconicsImageView;
+			
+			public static int[] LinearLayoutCompat;
+			
+			public static int[] LinearLayoutCompat_Layout;
+			
+			public static int[] ListPopupWindow;
+			
+			public static int[] MaterialButton;
+			
+			public static int[] MaterialCardView;
+			
+			public static int[] MaterialComponentsTheme;
+			
+			public static int[] MaterialDrawer;
+			
+			public static int[] MenuGroup;
+			
+			public static int[] MenuItem;
+			
+			public static int[] MenuView;
+			
+			public static int[] NavigationView;
+			
+			public static int[] PopupWindow;
+			
+			public static int[] PopupWindowBackgroundState;
+			
+			public static int[] RecycleListView;
+			
+			public static int[] RecyclerView;
+			
+			public static int[] ScrimInsetsFrameLayout;
+			
+			public static int[] ScrimInsetsView;
+			
+			public static int[] ScrollingViewBehavior_Layout;
+			
+			public static int[] SearchView;
+			
+			public static int[] Snackbar;
+			
+			public static int[] SnackbarLayout;
+			
+			public static int[] Spinner;
+			
+			public static int[] StateListDrawable;
+			
+			public static int[] StateListDrawableItem;
+			
+			public static int[] SwitchCompat;
+			
+			public static int[] TabItem;
+			
+			public static int[] TabLayout;
+			
+			public static int[] TextAppearance;
+			
+			public static int[] TextInputLayout;
+			
+			public static int[] ThemeEnforcement;
+			
+			public static int[] Toolbar;
+			
+			public static int[] View;
+			
+			public static int[] ViewBackgroundHelper;
+			
+			public static int[] ViewStubCompat;
+			
+		}
+		
 		public class Id {
 			
 			public const int ALT = 2131492929;
@@ -57,7 +303,7 @@ namespace WebShell {
 			
 			public const int activity_chooser_view_content = 2131492980;
 			
-			public const int adViewCodeBanner = 2131493042;
+			public const int adView = 2131493042;
 			
 			public const int adViewDebugBanner = 2131493051;
 			
@@ -91,19 +337,19 @@ namespace WebShell {
 			
 			public const int btnAbout = 2131493145;
 			
-			public const int btnChooseFile = 2131493068;
+			public const int btnChoose = 2131493068;
 			
-			public const int btnCreateFile = 2131493067;
+			public const int btnSdcard = 2131493067;
 			
-			public const int btnCreateFolder = 2131493066;
+			public const int btnInternal = 2131493066;
 			
 			public const int btnCreateShortcut = 2131493037;
 			
 			public const int btnQuickBarFontMultiplier = 2131493142;
 			
-			public const int btnQuickBarSymbols = 2131493141;
+			public const int btnEditQuickBarSymbols = 2131493141;
 			
-			public const int btnSettingsFeedback = 2131493146;
+			public const int btnEmail = 2131493146;
 			
 			public const int buttonPanel = 2131492986;
 			
@@ -165,7 +411,7 @@ namespace WebShell {
 			
 			public const int customPanel = 2131492995;
 			
-			public const int debugContentView = 2131493045;
+			public const int debug_layout_root = 2131493045;
 			
 			public const int decor_content_parent = 2131493011;
 			
@@ -231,7 +477,7 @@ namespace WebShell {
 			
 			public const int image = 2131492982;
 			
-			public const int imgIcon = 2131493070;
+			public const int icon_img = 2131493070;
 			
 			public const int info = 2131493109;
 			
@@ -239,7 +485,7 @@ namespace WebShell {
 			
 			public const int item_touch_helper_previous_elevation = 2131492864;
 			
-			public const int jsConsoleInputWebView = 2131493048;
+			public const int consoleJsWebView = 2131493048;
 			
 			public const int labeled = 2131492950;
 			
@@ -267,7 +513,7 @@ namespace WebShell {
 			
 			public const int list_item = 2131492984;
 			
-			public const int lv = 2131493069;
+			public const int listView1 = 2131493069;
 			
 			public const int masked = 2131493171;
 			
@@ -333,51 +579,51 @@ namespace WebShell {
 			
 			public const int media_actions = 2131493102;
 			
-			public const int menu_clearJs_dbg = 2131493164;
+			public const int menu_debug_menu_action_clear_console = 2131493164;
 			
-			public const int menu_code_dbg = 2131493166;
+			public const int menu_debug_menu_action_console = 2131493166;
 			
-			public const int menu_code_exit = 2131493163;
+			public const int menuExit = 2131493163;
 			
-			public const int menu_console_dbg = 2131493168;
+			public const int menu_debug_menu_action_console_mode = 2131493168;
 			
-			public const int menu_copyCode = 2131493160;
+			public const int menuCopy = 2131493160;
 			
-			public const int menu_dbg_exit = 2131493169;
+			public const int menu_debug_menu_action_stop_exec = 2131493169;
 			
-			public const int menu_debug = 2131493154;
+			public const int menuDebug = 2131493154;
 			
 			public const int menu_debug_jscon = 2131493155;
 			
-			public const int menu_evalJs_dbg = 2131493165;
+			public const int menu_debug_menu_action_evaljs = 2131493165;
 			
-			public const int menu_find = 2131493151;
+			public const int menuFind = 2131493151;
 			
-			public const int menu_newFile = 2131493159;
+			public const int menuNew = 2131493159;
 			
-			public const int menu_openFile = 2131493156;
+			public const int menuOpen = 2131493156;
 			
-			public const int menu_pasteCode = 2131493161;
+			public const int menuPaste = 2131493161;
 			
-			public const int menu_redo = 2131493150;
+			public const int menuRedo = 2131493150;
 			
-			public const int menu_removeads = 2131493147;
+			public const int menuRemoveAds = 2131493147;
 			
-			public const int menu_replace = 2131493152;
+			public const int menuReplace = 2131493152;
 			
-			public const int menu_run = 2131493153;
+			public const int menuRun = 2131493153;
 			
-			public const int menu_saveFile = 2131493157;
+			public const int menuSave = 2131493157;
 			
-			public const int menu_saveFileAs = 2131493158;
+			public const int menuSaveAs = 2131493158;
 			
-			public const int menu_select = 2131493148;
+			public const int menuSelect = 2131493148;
 			
-			public const int menu_settings = 2131493162;
+			public const int menuSettings = 2131493162;
 			
-			public const int menu_undo = 2131493149;
+			public const int menuUndo = 2131493149;
 			
-			public const int menu_webview_dbg = 2131493167;
+			public const int menu_debug_menu_action_output = 2131493167;
 			
 			public const int message = 2131493028;
 			
@@ -549,7 +795,7 @@ namespace WebShell {
 			
 			public const int textStart = 2131492962;
 			
-			public const int textViewFontSize = 2131493128;
+			public const int txtEditorFontSizePt = 2131493128;
 			
 			public const int text_input_password_toggle = 2131493063;
 			
@@ -571,9 +817,9 @@ namespace WebShell {
 			
 			public const int toolbar_debug = 2131493046;
 			
-			public const int toolbar_fileman = 2131493064;
+			public const int toolbar1 = 2131493064;
 			
-			public const int toolbar_settings = 2131493116;
+			public const int toolbarSettings = 2131493116;
 			
 			public const int top = 2131492941;
 			
@@ -591,13 +837,13 @@ namespace WebShell {
 			
 			public const int transition_transform = 2131492883;
 			
-			public const int txtConsole = 2131493049;
+			public const int debugOutput = 2131493049;
 			
 			public const int txtEditorInput = 2131493040;
 			
-			public const int txtEditorInputJsConsole = 2131493050;
+			public const int editorInput = 2131493050;
 			
-			public const int txtEntry = 2131493071;
+			public const int name_txt = 2131493071;
 			
 			public const int uniform = 2131492924;
 			
@@ -611,7 +857,7 @@ namespace WebShell {
 			
 			public const int visible = 2131493170;
 			
-			public const int webViewCode = 2131493038;
+			public const int webview = 2131493038;
 			
 			public const int webViewDebug = 2131493047;
 			
@@ -620,6 +866,12 @@ namespace WebShell {
 			public const int withText = 2131492939;
 			
 			public const int wrap_content = 2131492925;
+			
+			public const int linTopView = 2131493172;
+			
+			public const int rlEditorView = 2131493173;
+			
+			public const int menuOpenProject = 2131493174;
 			
 			static Id()
 			{
@@ -753,15 +1005,15 @@ namespace WebShell {
 			
 			public const int abc_tooltip = 2130968603;
 			
-			public const int About = 2130968604;
+			public const int WebView = 2130968604;
 			
 			public const int browser_actions_context_menu_page = 2130968605;
 			
 			public const int browser_actions_context_menu_row = 2130968606;
 			
-			public const int Code = 2130968607;
+			public const int activity_code = 2130968607;
 			
-			public const int Debug = 2130968608;
+			public const int debug = 2130968608;
 			
 			public const int design_bottom_navigation_item = 2130968609;
 			
@@ -791,9 +1043,9 @@ namespace WebShell {
 			
 			public const int design_text_input_password_icon = 2130968622;
 			
-			public const int FileManager = 2130968623;
+			public const int file_manager_activity = 2130968623;
 			
-			public const int FileManagerAdapter = 2130968624;
+			public const int listview = 2130968624;
 			
 			public const int LargeTextAdapter = 2130968625;
 			
@@ -875,15 +1127,17 @@ namespace WebShell {
 			
 			public const int select_dialog_singlechoice_material = 2130968664;
 			
-			public const int Settings = 2130968665;
+			public const int activity_settings = 2130968665;
 			
-			public const int Splash = 2130968666;
+			public const int SplashActivity = 2130968666;
 			
 			public const int support_simple_spinner_dropdown_item = 2130968667;
 			
 			public const int top_menus = 2130968668;
 			
 			public const int top_menus_debug = 2130968669;
+			
+			public const int list_item = 2130968670;
 			
 			static Layout()
 			{
@@ -995,7 +1249,7 @@ namespace WebShell {
 			
 			public const int action_settings = 2131296357;
 			
-			public const int admob_appid = 2131296361;
+			public const int admob_app_id = 2131296361;
 			
 			public const int app_name = 2131296344;
 			
@@ -1009,7 +1263,7 @@ namespace WebShell {
 			
 			public const int code_ad_unit_id = 2131296358;
 			
-			public const int codeinterstitial_ad_unit_id = 2131296360;
+			public const int interstitial_ad_unit_id = 2131296360;
 			
 			public const int common_google_play_services_unknown_issue = 2131296256;
 			

@@ -4,7 +4,6 @@ using Android.Graphics;
 using System.Text;
 using WebShell.Common;
 using Android.App;
-using Android.Preferences;
 using System.Linq;
 using Android.Content.Res;
 using Android.Util;

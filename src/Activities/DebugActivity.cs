@@ -24,7 +24,7 @@ namespace WebShell.Activities
   using Android.Gms.Ads;
   using WebShell.Common;
 
-  [Activity (Label = "WebShell", Immersive = true, Theme = "@style/AppThemeDark", ConfigurationChanges =  Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize | Android.Content.PM.ConfigChanges.KeyboardHidden)]        
+  [Activity (Label = "WebShell", Immersive = true, Theme = "@style/AppTheme.Dark", ConfigurationChanges =  Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize | Android.Content.PM.ConfigChanges.KeyboardHidden)]        
   public class DebugActivity : SharpCompatActivity, ViewTreeObserver.IOnGlobalLayoutListener
   {
     public static DebugActivity debugActivity;
