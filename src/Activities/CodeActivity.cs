@@ -1236,6 +1236,7 @@ namespace WebShell.Activities
             LinearLayout mainView = FindViewById<LinearLayout>(Resource.Id.linTopView);
             RelativeLayout rlEditorView = FindViewById<RelativeLayout>(Resource.Id.rlEditorView);
             ViewObserver viewLayoutObserver = new ViewObserver(rlEditorView);
+            rlEditorView.ViewTreeObserver.AddOnGlobalLayoutListener(viewLayoutObserver);
             HorizontalScrollView horScrollQuickBar = FindViewById<HorizontalScrollView>(Resource.Id.horScrollQuickBar);
 
             if (WebShellSettings.EnableQuickBar && WebShellSettings.RegenerateQuickSymbolBar)

@@ -22,6 +22,7 @@ namespace Mikepenz.MaterialDrawer
             foreach (var item in items)
                 if (item is Models.ContainerDrawerItem c && c.View != null) DrawerLayout.AddView(c.View);
             new Window(activity).SetContent(DrawerLayout);
+            Phone.Drawers[activity] = this;
         }
 
         internal Activity Activity { get; }

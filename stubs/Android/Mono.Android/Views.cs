@@ -140,7 +140,7 @@ namespace Android.Views
             }
         }
 
-        /// <summary>Pixels: a fixed layout height, or the parent's for match_parent; the window's root has the window's.</summary>
+        /// <summary>Pixels: a fixed layout size, the parent's room for match_parent, else what the children take.</summary>
         public int Height => Measure(false);
         public int Width => Measure(true);
         public int MeasuredHeight => Height;
@@ -149,8 +149,9 @@ namespace Android.Views
         int Measure(bool width)
         {
             if (Visibility == ViewStates.Gone) return 0;
+            if (Parent == null) return window != null ? (width ? Screen.Width : Screen.Height) : 0;
             int size = Declared(width);
-            if (size >= 0 || Parent == null) return size >= 0 ? size : Available(width);
+            if (size >= 0) return size;
             return size == ViewGroup.LayoutParams.MatchParent ? Parent.Available(width) : WrapSize(width);
         }
 
@@ -161,7 +162,8 @@ namespace Android.Views
             return lp == null ? ViewGroup.LayoutParams.WrapContent : (width ? lp.Width : lp.Height);
         }
 
-        /// <summary>The room this view gives a match_parent child: its own fixed size, else its parent's room; the window's root has the window's.</summary>
+        /// <summary>The room this view gives a match_parent child: its own fixed size, else its parent's room.
+        /// A window's root (its decor view) spans the screen and gives its content what the keyboard leaves.</summary>
         internal int Available(bool width)
         {
             if (Parent == null) return window != null ? (width ? Screen.Width : Screen.WindowHeight) : 0;

@@ -45,5 +45,6 @@ namespace StandIn
         public void AddInterface(Java.Lang.Object obj, string name) { }
         public void Evaluate(string script, IValueCallback callback) { }
         public bool Key(KeyEvent e) => false;
+        public void Type(string text) { }
     }
 }

@@ -33,6 +33,17 @@ namespace StandIn
                     case "dialog": OnUi(() => PressDialog(rest)); break;
                     case "menu": OnUi(() => PickMenu(rest)); break;
                     case "back": OnUi(Back); break;
+                    case "type": OnUi(() => Type(Unescape(rest))); break;
+                    case "text": OnUi(() => SetText(rest)); break;
+                    case "key": OnUi(() => Key(rest)); break;
+                    case "check": OnUi(() => Tap(Find<CompoundButton>(rest))); break;
+                    case "select": OnUi(() => { var (t, n) = Numbered(rest); Find<Spinner>(t).SetSelection(n); }); break;
+                    case "progress": OnUi(() => Progress(rest)); break;
+                    case "item": OnUi(() => { var (t, n) = Numbered(rest); Row(t, n).PerformItemClick(n); }); break;
+                    case "longitem": OnUi(() => { var (t, n) = Numbered(rest); Row(t, n).PerformItemLongClick(n); }); break;
+                    case "drawer": OnUi(OpenDrawer); break;
+                    case "rotate": OnUi(Phone.Rotate); break;
+                    case "clip": Android.Content.ClipboardManager.Clip = Android.Content.ClipData.NewPlainText("", Unescape(rest)); break;
                     case "quit": OnUi(Quit); break;
                     default: throw new CommandException("unknown command '" + verb + "'");
                 }
@@ -85,17 +96,95 @@ namespace StandIn
 
         internal static string IdName(View v) => v.Id == -1 ? null : ResourceFiles.NameOf("Id", v.Id);
 
-        /// <summary>A view by its id (Resource.Id name) or its visible text.</summary>
+        /// <summary>A view by its id (Resource.Id name) or its visible text; a view with neither by its type, as `show` names it.</summary>
         internal static View Find(string target)
         {
             foreach (var root in Roots())
             {
                 var found = Visible(root).FirstOrDefault(v => IdName(v) == target)
-                    ?? Visible(root).FirstOrDefault(v => v is TextView t && t.Text.Trim() == target.Trim());
+                    ?? Visible(root).FirstOrDefault(v => v is TextView t && t.Text.Trim() == target.Trim())
+                    ?? Visible(root).FirstOrDefault(v => v.GetType().Name == target);
                 if (found != null) return found;
                 if (Phone.TopDialog != null && root == Phone.TopDialog.Window.DecorView && Phone.TopDialog.view != null) break;
             }
             throw new CommandException("no visible view '" + target + "'");
+        }
+
+        static T Find<T>(string target) where T : View
+            => Find(target) as T ?? throw new CommandException("'" + target + "' is not a " + typeof(T).Name);
+
+        /// <summary>"TARGET N": a view and a number, the number last.</summary>
+        static (string, int) Numbered(string rest)
+        {
+            int space = rest.LastIndexOf(' ');
+            if (space < 0) throw new CommandException("a target and a number are needed");
+            return (rest.Substring(0, space), int.Parse(rest.Substring(space + 1)));
+        }
+
+        static ListView Row(string target, int n)
+        {
+            var list = Find<ListView>(target);
+            if (n < 0 || n >= list.ChildCount) throw new CommandException($"the list has no row {n}");
+            return list;
+        }
+
+        /// <summary>Escapes a person types: \n for Enter, \t for Tab, \\ for a backslash.</summary>
+        static string Unescape(string text)
+        {
+            var sb = new StringBuilder();
+            for (int i = 0; i < text.Length; i++)
+            {
+                if (text[i] == '\\' && i + 1 < text.Length)
+                {
+                    char next = text[++i];
+                    sb.Append(next == 'n' ? '\n' : next == 't' ? '\t' : next);
+                }
+                else sb.Append(text[i]);
+            }
+            return sb.ToString();
+        }
+
+        static View Focused => (Phone.TopDialog?.Window ?? Top.Window).focus;
+
+        /// <summary>Types into the focused view a key at a time, as the soft keyboard commits them.</summary>
+        static void Type(string text)
+        {
+            var focused = Focused ?? throw new CommandException("no view has the focus");
+            if (focused is Android.Webkit.WebView web) { web.page.Type(text); return; }
+            var edit = focused as EditText ?? throw new CommandException("the focused view takes no text");
+            foreach (var ch in text) edit.Insert(ch.ToString());
+        }
+
+        static void SetText(string rest)
+        {
+            int space = rest.IndexOf(' ');
+            var target = space < 0 ? rest : rest.Substring(0, space);
+            Find<EditText>(target).Text = space < 0 ? string.Empty : Unescape(rest.Substring(space + 1));
+        }
+
+        static void Key(string rest)
+        {
+            var words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || !Enum.TryParse<Keycode>(words[0], true, out var code)) throw new CommandException("no key '" + rest + "'");
+            var meta = MetaKeyStates.None;
+            if (words.Contains("ctrl")) meta |= MetaKeyStates.CtrlOn | MetaKeyStates.CtrlLeftOn;
+            if (words.Contains("shift")) meta |= MetaKeyStates.ShiftOn | MetaKeyStates.ShiftLeftOn;
+            Top.DispatchKeyEvent(new KeyEvent(0, 0, KeyEventActions.Down, code, 0, meta));
+            Top.DispatchKeyEvent(new KeyEvent(0, 0, KeyEventActions.Up, code, 0, meta));
+        }
+
+        static void Progress(string rest)
+        {
+            var (target, n) = Numbered(rest);
+            var bar = Find<SeekBar>(target);
+            bar.fromUser = true;
+            try { bar.Progress = n; } finally { bar.fromUser = false; }
+        }
+
+        static void OpenDrawer()
+        {
+            if (!Phone.Drawers.TryGetValue(Top, out var drawer)) throw new CommandException("this screen has no drawer");
+            drawer.OpenDrawer();
         }
 
         static void Tap(View v)

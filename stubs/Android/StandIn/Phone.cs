@@ -41,6 +41,7 @@ namespace StandIn
         internal static Dialog TopDialog => dialogs.LastOrDefault();
         internal static IReadOnlyList<Dialog> Dialogs => dialogs;
         internal static Drawer OpenedDrawer { get; private set; }
+        internal static readonly Dictionary<Activity, Drawer> Drawers = new Dictionary<Activity, Drawer>();
 
         /// <summary>Starts the UI thread and the activity whose [Activity] has MainLauncher = true.</summary>
         public static void Boot(Assembly app)
@@ -146,6 +147,7 @@ namespace StandIn
             stack.Remove(activity);
             foreach (var d in dialogs.Where(d => d.context == activity).ToList()) dialogs.Remove(d);
             if (OpenedDrawer?.Activity == activity) OpenedDrawer = null;
+            Drawers.Remove(activity);
         }
 
         /// <summary>Finish is queued too; the activity below resumes, and with none left the app has ended.</summary>
