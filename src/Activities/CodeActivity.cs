@@ -294,6 +294,7 @@ namespace WebShell.Activities
                     }
                     catch { }
 
+                    DebugActivity.debugActivity = null;
                     StartActivity(new Intent(this, typeof(DebugActivity)));
                     while (DebugActivity.debugActivity == null)
                     {
@@ -366,6 +367,7 @@ namespace WebShell.Activities
                     WebViewScrollView_ScrollChange(webview, e);
                 }, null, 5000, 1000);
             }
+            NativeInvoker.OnScroll += OnVScroll;
 
             RunOnUiThread(async () =>
             {
@@ -1104,6 +1106,7 @@ namespace WebShell.Activities
         {
 
             var settings = Application.Context.GetSharedPreferences("WebShell", FileCreationMode.Private);
+            fontSizePt = settings.GetInt("EditorFontSizePt", 12);
             string helloworldpath = Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "WebShell", "examples", "hello_world", "index.html");
             if (!File.Exists(helloworldpath))
             {

@@ -8,20 +8,27 @@ static class Program
     static int Main()
     {
         Phone.Boot(typeof(WebShell.Activities.SplashActivity).Assembly);
-        string line;
-        while ((line = Console.ReadLine()) != null)
+        try
         {
-            try
+            string line;
+            while ((line = Console.ReadLine()) != null)
             {
-                Console.Write(Commands.Execute(line));
+                try
+                {
+                    Console.Write(Commands.Execute(line));
+                }
+                catch (CrashException e)
+                {
+                    Console.WriteLine(e.Message);
+                    return 1;
+                }
+                if (line.Trim() == "quit" || Phone.Ended) break;
             }
-            catch (CrashException e)
-            {
-                Console.WriteLine(e.Message);
-                return 1;
-            }
-            if (line.Trim() == "quit" || Phone.Ended) break;
+            return 0;
         }
-        return 0;
+        finally
+        {
+            BrowserPage.Shutdown();
+        }
     }
 }

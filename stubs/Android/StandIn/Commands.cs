@@ -43,6 +43,9 @@ namespace StandIn
                     case "longitem": OnUi(() => { var (t, n) = Numbered(rest); Row(t, n).PerformItemLongClick(n); }); break;
                     case "drawer": OnUi(OpenDrawer); break;
                     case "rotate": OnUi(Phone.Rotate); break;
+                    case "click": WebPage().Click(rest); break;
+                    case "scroll": WebPage().Scroll(int.Parse(rest)); break;
+                    case "shot": WebPage().Shot(System.IO.Path.GetFullPath(rest)); break;
                     case "clip": Android.Content.ClipboardManager.Clip = Android.Content.ClipData.NewPlainText("", Unescape(rest)); break;
                     case "quit": OnUi(Quit); break;
                     default: throw new CommandException("unknown command '" + verb + "'");
@@ -180,6 +183,11 @@ namespace StandIn
             bar.fromUser = true;
             try { bar.Progress = n; } finally { bar.fromUser = false; }
         }
+
+        /// <summary>The page of the visible web view (asked for on the UI thread, driven from the command's).</summary>
+        static BrowserPage WebPage() => UiThread.Invoke(() =>
+            Roots().SelectMany(Visible).OfType<Android.Webkit.WebView>().FirstOrDefault(w => w.IsShown)?.page
+            ?? throw new CommandException("no web view is shown"));
 
         static void OpenDrawer()
         {
