@@ -17,11 +17,12 @@ namespace Android.OS
 
         public static class VERSION
         {
-            public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
+            /// <summary>API level 29 (Android 10).</summary>
+            public static BuildVersionCodes SdkInt => (BuildVersionCodes)29;
         }
     }
 
-    public enum BuildVersionCodes { Q = 29 }
+    public enum BuildVersionCodes { }
 
     public static class Environment
     {

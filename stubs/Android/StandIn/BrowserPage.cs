@@ -33,6 +33,7 @@ namespace StandIn
         readonly object chainLock = new object();
         Task chain;
         volatile string navigationData;
+        volatile string requestedUrl;
         bool historyMove;
 
         public BrowserPage(WebView view)
@@ -77,7 +78,8 @@ namespace StandIn
             p.FrameNavigated += (s, e) =>
             {
                 if (e.Frame != p.MainFrame) return;
-                Url = e.Frame.Url;
+                // A page that failed to load keeps the address it was asked for, as Android's WebView does.
+                Url = e.Frame.Url.StartsWith("chrome-error:") ? requestedUrl : e.Frame.Url;
                 if (historyMove) { historyMove = false; if (history.Count > 0) history[^1] = (Url, history[^1].Data); }
                 else if (history.Count == 0 || history[^1].Url != Url) history.Add((Url, null));
             };
@@ -106,7 +108,10 @@ namespace StandIn
             {
                 var url = request.Url;
                 if (request.IsNavigationRequest && request.Frame == p.MainFrame)
+                {
+                    requestedUrl = url;
                     UiThread.Post(() => view.Client.OnPageStarted(view, url, null));
+                }
                 if (request.IsNavigationRequest && navigationData is string data && request.Frame == p.MainFrame)
                 {
                     navigationData = null;
@@ -253,10 +258,17 @@ namespace StandIn
 
         public void Click(string selector) => Run(p => p.ClickAsync(selector));
 
+        /// <summary>A swipe: the wheel turned over the page's middle, a little at a time.</summary>
         public void Scroll(int pixels) => Run(async p =>
         {
             await p.Mouse.MoveAsync(Screen.Width / 2, Math.Max(view.Height, 2) / 2);
-            await p.Mouse.WheelAsync(0, pixels);
+            for (int done = 0; done != pixels; )
+            {
+                int step = Math.Clamp(pixels - done, -50, 50);
+                await p.Mouse.WheelAsync(0, step);
+                done += step;
+                await Task.Delay(30);
+            }
         });
 
         public void Shot(string file) => Run(p => p.ScreenshotAsync(file));
