@@ -100,6 +100,8 @@ namespace Android.Webkit
         public void ClearHistory() => page.ClearHistory();
         public void EvaluateJavascript(string script, IValueCallback resultCallback) => page.Evaluate(script, resultCallback);
 
+        protected internal override void OnSizeChanged(int w, int h, int oldw, int oldh) => page.Resize(w, h);
+
         public override IInputConnection OnCreateInputConnection(EditorInfo outAttrs)
         {
             outAttrs.InputType = Android.Text.InputTypes.ClassText;

@@ -71,7 +71,6 @@ namespace StandIn
         async Task<IPage> CreatePage()
         {
             var p = await (await Browser()).NewPageAsync();
-            await p.SetViewportAsync(new ViewPortOptions { Width = Screen.Width, Height = Screen.Height });
             await p.SetRequestInterceptionAsync(true);
             p.Request += (s, e) => _ = Answer(p, e.Request);
             p.Load += (s, e) => UiThread.Post(() => view.Client.OnPageFinished(view, Url));
@@ -184,9 +183,17 @@ namespace StandIn
             Queue(p => p.EvaluateExpressionOnNewDocumentAsync(script));
         }
 
+        /// <summary>The page's viewport is the view's size (the screen's while the view has none).</summary>
+        public void Resize(int width, int height)
+        {
+            if (width <= 0 || height <= 0) (width, height) = (Screen.Width, Screen.Height);
+            Queue(p => p.SetViewportAsync(new ViewPortOptions { Width = width, Height = height }));
+        }
+
         void Navigate(string url, string data, bool moveInHistory = false)
         {
             if (!moveInHistory) history.Add((url, data));
+            Resize(view.Width, view.Height);
             Queue(async p =>
             {
                 historyMove = true;
