@@ -145,15 +145,8 @@ namespace WebShell.Activities
                             {
                                 htmlFileText = htmlFileText.Replace("language: 'javascript', /* editor language */", "language: 'json',");
                             }
-
-
-                            htmlFileText = htmlFileText.Replace("document.getElementById('textarea').value", "Native.ReadTextFile('" + currentFilePath + "')");
-                            htmlFileText = htmlFileText.Replace("<textarea id='textarea' style='display:none' readonly='readonly'></textarea>", string.Empty);
                         }
-                        else
-                        {
-                            htmlFileText = htmlFileText.Replace("<textarea id='textarea' style='display:none' readonly='readonly'></textarea>", string.Format("<textarea id='textarea' style='display:none' readonly='readonly'>{0}</textarea>", System.Net.WebUtility.HtmlEncode(code ?? string.Empty)));
-                        }
+                        htmlFileText = htmlFileText.Replace("<textarea id='textarea' style='display:none' readonly='readonly'></textarea>", string.Format("<textarea id='textarea' style='display:none' readonly='readonly'>{0}</textarea>", System.Net.WebUtility.HtmlEncode(code ?? string.Empty)));
                         htmlFileText = htmlFileText.Replace("var allowEditorInputControl = false;", "var allowEditorInputControl = " + WebShellSettings.AllowEditorToControlInput.ToString().ToLower() + ";");
                         htmlFileText = htmlFileText.Replace("<div id='editor' style='height: 100%'></div>", "<div id='editor' style='height: 5000px'></div>");
                     }

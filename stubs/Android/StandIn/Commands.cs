@@ -80,10 +80,14 @@ namespace StandIn
 
         static Activity Top => Phone.Top ?? throw new CommandException("no activity is shown");
 
-        /// <summary>The roots a target is searched in: the top dialog, then the open drawer, then the activity.</summary>
+        /// <summary>The roots a target is searched in: the top dialog (it is modal), else the open drawer, then the activity.</summary>
         static IEnumerable<View> Roots()
         {
-            if (Phone.TopDialog != null) yield return Phone.TopDialog.Window.DecorView;
+            if (Phone.TopDialog != null)
+            {
+                yield return Phone.TopDialog.Window.DecorView;
+                yield break;
+            }
             if (Phone.OpenedDrawer != null) yield return Phone.OpenedDrawer.DrawerLayout;
             yield return Top.Window.DecorView;
         }
@@ -108,7 +112,6 @@ namespace StandIn
                     ?? Visible(root).FirstOrDefault(v => v is TextView t && t.Text.Trim() == target.Trim())
                     ?? Visible(root).FirstOrDefault(v => v.GetType().Name == target);
                 if (found != null) return found;
-                if (Phone.TopDialog != null && root == Phone.TopDialog.Window.DecorView && Phone.TopDialog.view != null) break;
             }
             throw new CommandException("no visible view '" + target + "'");
         }
