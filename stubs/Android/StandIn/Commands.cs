@@ -80,14 +80,10 @@ namespace StandIn
 
         static Activity Top => Phone.Top ?? throw new CommandException("no activity is shown");
 
-        /// <summary>The roots a target is searched in: the top dialog (it is modal), else the open drawer, then the activity.</summary>
+        /// <summary>The roots a target is searched in: the top dialog, then the open drawer, then the activity.</summary>
         static IEnumerable<View> Roots()
         {
-            if (Phone.TopDialog != null)
-            {
-                yield return Phone.TopDialog.Window.DecorView;
-                yield break;
-            }
+            if (Phone.TopDialog != null) yield return Phone.TopDialog.Window.DecorView;
             if (Phone.OpenedDrawer != null) yield return Phone.OpenedDrawer.DrawerLayout;
             yield return Top.Window.DecorView;
         }
