@@ -269,6 +269,10 @@ namespace WebShell.Activities
             chkHideActionBarOnScrollDown.CheckedChange += (c, e) => { SaveSettings(); };
             chkHideBottomBarOnEditor.CheckedChange += (c, e) => { SaveSettings(); };
             chkEnableHardwareAcceleration.CheckedChange += (c, e) => { SaveSettings(); };
+            chkEnableLineWrapping.CheckedChange += (c, e) => { SaveSettings(); };
+            chkIndentedLineWrapping.CheckedChange += (c, e) => { SaveSettings(); };
+            chkShowUndoAndRedoAsIcons.CheckedChange += (c, e) => { SaveSettings(); };
+            chkSaveOnExit.CheckedChange += (c, e) => { SaveSettings(); };
 
             spnEditorTheme.ItemSelected += (sdr, e) =>
             {

@@ -82,6 +82,29 @@ namespace WebShell.Tests
 
         public string Until(string text, int timeoutMs = 20000) => Until(s => s.Contains(text), timeoutMs);
 
+        /// <summary>Polls a command until it succeeds (for `click SELECTOR`: until the page shows the element).</summary>
+        public void UntilOk(string command, int timeoutMs = 20000)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            string output;
+            while ((output = Send(command)).Contains("error: "))
+            {
+                if (DateTime.UtcNow > end) throw new Xunit.Sdk.XunitException(command + " never succeeded:\n" + output);
+                Thread.Sleep(250);
+            }
+        }
+
+        /// <summary>The first start: the editor with the example, once the tips dialog's OK works and Monaco is up
+        /// (its overview ruler takes the tap, so the cursor stays at the start).</summary>
+        public PhoneSession StartEditor()
+        {
+            Until("activity: CodeActivity \"index.html\"");
+            Until("Button \"OK\"", 15000);
+            Ok("tap OK");
+            UntilOk("click .decorationsOverviewRuler");
+            return this;
+        }
+
         /// <summary>Waits for a file's text to satisfy the condition, within the time limit.</summary>
         public string FileUntil(string path, Func<string, bool> condition, int timeoutMs = 20000)
         {
