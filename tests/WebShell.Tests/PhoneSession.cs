@@ -105,6 +105,18 @@ namespace WebShell.Tests
             return this;
         }
 
+        /// <summary>The rows of the list on the screen, by their name_txt, in order.</summary>
+        public static List<string> Rows(string screen)
+            => System.Text.RegularExpressions.Regex.Matches(screen, "TextView name_txt \"([^\"]*)\"").Select(m => m.Groups[1].Value).ToList();
+
+        /// <summary>Taps (or long-presses) the row named NAME of a list.</summary>
+        public string Item(string list, string name, bool longPress = false)
+        {
+            var index = Rows(Ok("show")).IndexOf(name);
+            Assert.True(index >= 0, "no row " + name);
+            return Ok((longPress ? "longitem " : "item ") + list + " " + index);
+        }
+
         /// <summary>Waits for a file's text to satisfy the condition, within the time limit.</summary>
         public string FileUntil(string path, Func<string, bool> condition, int timeoutMs = 20000)
         {
