@@ -555,6 +555,7 @@ namespace WebShell.Activities
     public void LoadFile() 
     {
       var editorPrefs = Application.GetSharedPreferences("WebShell", FileCreationMode.Private);
+      lastPath = editorPrefs.GetString("lastPath", path);
 
       if(path.EndsWith(".html") || path.EndsWith(".htm") || path.EndsWith(".xhtml")) {
         if(editorPrefs.GetString("lastPath", string.Empty) != path) {
@@ -567,8 +568,6 @@ namespace WebShell.Activities
         }
       } else
         path = lastPath;
-
-      lastPath = editorPrefs.GetString("lastPath", path);
 
       var headers = new Dictionary<string, string>();
 
