@@ -56,7 +56,9 @@ namespace StandIn
                     ExecutablePath = Environment.GetEnvironmentVariable("CHROMIUM") is string c && c.Length > 0 ? c : "/usr/bin/chromium",
                     Headless = true,
                     Args = new[] { "--no-sandbox", "--disable-gpu", "--allow-file-access-from-files", "--disable-background-networking",
-                                   "--disable-component-update", "--disable-sync", "--no-first-run" },
+                                   "--disable-component-update", "--disable-sync", "--no-first-run",
+                                   // Every web view is on screen for its page: no tab is throttled as a background one.
+                                   "--disable-background-timer-throttling", "--disable-renderer-backgrounding", "--disable-backgrounding-occluded-windows" },
                 });
             }
         }
