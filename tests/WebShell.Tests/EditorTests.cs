@@ -44,6 +44,25 @@ namespace WebShell.Tests
         }
 
         [Fact]
+        public void TheInputConnectionRadiosSetWhatTheKeyboardIsAskedFor()
+        {
+            using var phone = new PhoneSession().StartEditor();
+            const string ime = "; ime NoExtractUi, NoEnterAction)";
+            phone.Until("keyboard: shown for txtEditorInput (input type ClassText, TextVariationVisiblePassword, TextFlagNoSuggestions" + ime);
+            phone.Ok("menu menuSettings");
+            phone.Ok("check radDefaultCon");
+            phone.Ok("back");
+            phone.Until("keyboard: shown for txtEditorInput (input type TextVariationVisiblePassword, TextFlagNoSuggestions" + ime);
+            phone.Ok("menu menuSettings");
+            phone.Ok("check radUseUnmodifiedInputConnection");
+            phone.Ok("back");
+            phone.Until("keyboard: shown for txtEditorInput (input type ClassText, TextFlagMultiLine, TextFlagNoSuggestions" + ime);
+            phone.Ok("type q");
+            phone.Ok("key S ctrl");
+            phone.FileUntil(Path.Combine(phone.Example, "index.html"), t => t.StartsWith("q<html>"));
+        }
+
+        [Fact]
         public void QuickBarShowsWithTheKeyboard_InsertsItsSymbol_AndTakesTheUsersSymbols()
         {
             using var phone = new PhoneSession().StartEditor();
