@@ -52,13 +52,11 @@ namespace Android.App
         public Window Window => window ??= new Window(this);
         public View CurrentFocus => Window.focus;
         public MenuInflater MenuInflater => new MenuInflater();
-        public bool IsFinishing => finished;
 
         protected internal virtual void OnCreate(Bundle savedInstanceState) { }
         protected internal virtual void OnStart() { }
         protected internal virtual void OnResume() { }
         protected internal virtual void OnPause() { }
-        protected internal virtual void OnStop() { }
         protected internal virtual void OnDestroy() { }
         protected internal virtual void OnNewIntent(Intent intent) { }
         protected internal virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
@@ -121,7 +119,7 @@ namespace Android.App
         public void SetGravity(GravityFlags gravity) { }
     }
 
-    public class Dialog : Java.Lang.Object, IDialogInterface
+    public class Dialog : Java.Lang.Object
     {
         internal readonly Context context;
         internal string title, message;
@@ -161,8 +159,6 @@ namespace Android.App
     }
 
     public enum DialogButton { Positive = -1, Negative = -2, Neutral = -3 }
-
-    public interface IDialogInterface { void Dismiss(); void Cancel(); }
 
     public class DialogClickEventArgs : EventArgs
     {

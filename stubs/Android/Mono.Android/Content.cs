@@ -114,10 +114,8 @@ namespace Android.Content
     public class ClipData : Java.Lang.Object
     {
         readonly Item item;
-        ClipData(string label, string text) { Label = label; item = new Item(text); }
-        public string Label { get; }
-        public int ItemCount => 1;
-        public static ClipData NewPlainText(string label, string text) => new ClipData(label, text);
+        ClipData(string text) { item = new Item(text); }
+        public static ClipData NewPlainText(string label, string text) => new ClipData(text);
         public Item GetItemAt(int index) => item;
 
         public class Item : Java.Lang.Object
@@ -149,14 +147,13 @@ namespace Android.Content.PM
     public class PackageInfo
     {
         public string VersionName { get; internal set; }
-        public int VersionCode { get; internal set; }
         public string PackageName { get; internal set; }
     }
 
     public class PackageManager
     {
         public PackageInfo GetPackageInfo(string packageName, int flags)
-            => new PackageInfo { PackageName = AppManifest.Package, VersionName = AppManifest.VersionName, VersionCode = AppManifest.VersionCode };
+            => new PackageInfo { PackageName = AppManifest.Package, VersionName = AppManifest.VersionName };
     }
 }
 

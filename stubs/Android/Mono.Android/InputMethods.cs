@@ -20,7 +20,6 @@ namespace Android.Views.InputMethods
     {
         bool SendKeyEvent(KeyEvent e);
         bool DeleteSurroundingText(int beforeLength, int afterLength);
-        bool CommitText(string text, int newCursorPosition);
     }
 
     public class BaseInputConnection : Java.Lang.Object, IInputConnection
@@ -34,11 +33,6 @@ namespace Android.Views.InputMethods
             if (target is Android.Widget.EditText edit) { edit.DeleteBefore(beforeLength); return true; }
             return false;
         }
-        public virtual bool CommitText(string text, int newCursorPosition)
-        {
-            if (target is Android.Widget.EditText edit) { edit.Insert(text); return true; }
-            return false;
-        }
     }
 
     public class InputConnectionWrapper : Java.Lang.Object, IInputConnection
@@ -48,7 +42,6 @@ namespace Android.Views.InputMethods
         protected InputConnectionWrapper(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) { }
         public virtual bool SendKeyEvent(KeyEvent e) => target.SendKeyEvent(e);
         public virtual bool DeleteSurroundingText(int beforeLength, int afterLength) => target.DeleteSurroundingText(beforeLength, afterLength);
-        public virtual bool CommitText(string text, int newCursorPosition) => target.CommitText(text, newCursorPosition);
     }
 
     public class InputMethodManager : Java.Lang.Object

@@ -60,7 +60,6 @@ namespace Android.Net
         readonly string text;
         Uri(string text) { this.text = text; }
         public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
-        public static Uri Parse(string text) => new Uri(text);
         public string LastPathSegment => text.Substring(text.LastIndexOf('/') + 1);
         public override string ToString() => text;
     }
@@ -84,7 +83,6 @@ namespace Android.Net.Http
     public class SslErrorHandler : Java.Lang.Object
     {
         public void Cancel() { }
-        public void Proceed() { }
     }
 }
 

@@ -83,12 +83,9 @@ namespace Android.Views
         public int ScrollX { get; protected set; }
         public int ScrollY { get; protected set; }
         public int PaddingLeft { get; private set; }
-        public int PaddingTop { get; private set; }
         public int PaddingRight { get; private set; }
-        public int PaddingBottom { get; private set; }
         public Android.Graphics.Drawables.Drawable Background { get; set; }
         public StatusBarVisibility SystemUiVisibility { get; set; }
-        public object Tag { get; set; }
 
         public ViewStates Visibility
         {
@@ -111,7 +108,6 @@ namespace Android.Views
         public event EventHandler<LongClickEventArgs> LongClick;
         public event EventHandler<FocusChangeEventArgs> FocusChange;
         public event EventHandler<ScrollChangeEventArgs> ScrollChange;
-        public event EventHandler<TouchEventArgs> Touch;
 
         /// <summary>The top of the tree this view is in: the activity's or dialog's decor view.</summary>
         public View RootView
@@ -143,8 +139,6 @@ namespace Android.Views
         /// <summary>Pixels: a fixed layout size, the parent's room for match_parent, else what the children take.</summary>
         public int Height => Measure(false);
         public int Width => Measure(true);
-        public int MeasuredHeight => Height;
-        public int MeasuredWidth => Width;
 
         int Measure(bool width)
         {
@@ -178,9 +172,8 @@ namespace Android.Views
 
         public void SetBackgroundColor(Color color) => Background = new Android.Graphics.Drawables.ColorDrawable(color);
         public void SetLayerType(LayerType type, Android.Graphics.Paint paint) { }
-        public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
+        public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingRight = right; }
         public void SetOnTouchListener(IOnTouchListener listener) => touchListener = listener;
-        public void SetOnClickListener(IOnClickListener listener) => Click += (s, e) => listener.OnClick(this);
         public ViewTreeObserver ViewTreeObserver => RootView.observer ??= new ViewTreeObserver();
         public IBinder WindowToken => OwnerWindow;
 
@@ -235,7 +228,6 @@ namespace Android.Views
             {
                 var e = new MotionEvent(action, Width / 2f, Height / 2f);
                 if (touchListener != null && touchListener.OnTouch(this, e)) continue;
-                Touch?.Invoke(this, new TouchEventArgs(true, e));
                 OnTouchEvent(e);
             }
             PerformClick();
@@ -271,13 +263,6 @@ namespace Android.Views
         {
             public FocusChangeEventArgs(bool hasFocus) { HasFocus = hasFocus; }
             public bool HasFocus { get; }
-        }
-
-        public class TouchEventArgs : EventArgs
-        {
-            public TouchEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; }
-            public bool Handled { get; set; }
-            public MotionEvent Event { get; }
         }
 
         public class ScrollChangeEventArgs : EventArgs
@@ -411,8 +396,6 @@ namespace Android.Views
     public interface IMenu
     {
         IMenuItem FindItem(int id);
-        int Size();
-        IMenuItem GetItem(int index);
     }
 
     public class MenuItem : Java.Lang.Object, IMenuItem
@@ -431,8 +414,6 @@ namespace Android.Views
     {
         internal readonly List<MenuItem> items = new List<MenuItem>();
         public IMenuItem FindItem(int id) => items.FirstOrDefault(i => i.ItemId == id);
-        public int Size() => items.Count;
-        public IMenuItem GetItem(int index) => items[index];
     }
 
     public class MenuInflater : Java.Lang.Object

@@ -14,7 +14,7 @@ namespace Android.Webkit
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class JavascriptInterfaceAttribute : Attribute { }
 
-    public enum CacheModes { Default = -1, LoadDefault = -1, NoCache = 2 }
+    public enum CacheModes { Default = -1, LoadDefault = -1 }
 
     public interface IValueCallback { void OnReceiveValue(Java.Lang.Object value); }
 
@@ -57,7 +57,6 @@ namespace Android.Webkit
         readonly Action done;
         internal JsResult(Action done) { this.done = done; }
         public void Cancel() => done();
-        public void Confirm() => done();
     }
 
     public static class GeolocationPermissions

@@ -142,7 +142,6 @@ namespace StandIn
             if (activity.finished && !stack.Contains(activity)) return;
             activity.finished = true;
             Pause(activity);
-            activity.OnStop();
             activity.OnDestroy();
             stack.Remove(activity);
             foreach (var d in dialogs.Where(d => d.context == activity).ToList()) dialogs.Remove(d);

@@ -97,7 +97,6 @@ namespace StandIn
         static XElement Root => XElement.Load(Path.Combine(Phone.AppDirectory, "Properties", "AndroidManifest.xml"));
         public static string Package => (string)Root.Attribute("package");
         public static string VersionName => (string)Root.Attribute(android + "versionName");
-        public static int VersionCode => (int?)Root.Attribute(android + "versionCode") ?? 1;
         public static string Label => (string)Root.Element("application")?.Attribute(android + "label");
         public static HashSet<string> Permissions
             => Root.Elements("uses-permission").Select(e => (string)e.Attribute(android + "name")).ToHashSet();
