@@ -62,6 +62,11 @@ namespace StandIn
             {
                 output.AppendLine("error: '" + rest + "' is not a number");
             }
+            catch (Exception e) when (!(e is CrashException))
+            {
+                // The app's own code threw while handling what the person did: a crash.
+                throw new CrashException(e);
+            }
             return output.ToString();
         }
 
