@@ -59,7 +59,6 @@ namespace Android.Views
     {
         internal Android.App.Window window;
         ViewStates visibility;
-        ViewGroup.LayoutParams layoutParameters;
         IOnTouchListener touchListener;
         ViewTreeObserver observer;
 
@@ -98,11 +97,7 @@ namespace Android.Views
             }
         }
 
-        public ViewGroup.LayoutParams LayoutParameters
-        {
-            get => layoutParameters;
-            set { layoutParameters = value; }
-        }
+        public ViewGroup.LayoutParams LayoutParameters { get; set; }
 
         public event EventHandler Click;
         public event EventHandler<LongClickEventArgs> LongClick;
@@ -165,7 +160,7 @@ namespace Android.Views
             return size >= 0 ? size : Parent.Available(width);
         }
 
-        internal virtual int WrapSize(bool width) => width ? 0 : 0;
+        internal virtual int WrapSize(bool width) => 0;
 
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
         public virtual View FindViewById(int id) => Id == id ? this : null;
