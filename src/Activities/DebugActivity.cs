@@ -194,6 +194,9 @@ namespace WebShell.Activities
           e = e.Substring(1);
         if(e.EndsWith("\""))
           e = e.Substring(0, e.Length - 1);
+        try {
+          e = Regex.Unescape(e);
+        } catch { }
         this.RunOnUiThread(() => webview.EvaluateJavascript(e, valCalJs));
       };
 
@@ -205,6 +208,9 @@ namespace WebShell.Activities
           e = e.Substring(1);
         if(e.EndsWith("\""))
           e = e.Substring(0, e.Length - 1);
+        try {
+          e = Regex.Unescape(e);
+        } catch { }
         txtConsole.Append("" + e + "\n");
       };
 

@@ -24,7 +24,7 @@ namespace WebShell.Tests
             phone.Until("MyWebView consoleJsWebView url file:///android_asset/");
             phone.UntilOk("click #editor .view-lines");
             phone.Until("EditorInputEditText editorInput focused");
-            phone.Ok("type document.getElementById('hello').innerHTML");
+            phone.Ok("type document.getElementById(\"hello\").innerHTML");
             phone.Ok("wait 500");
             phone.Ok("menu menu_debug_menu_action_evaljs");
             phone.Until("EditText debugOutput \"Hello world\\n\"");
@@ -52,7 +52,7 @@ namespace WebShell.Tests
             phone.Ok("back");
             phone.Until("activity: CodeActivity \"index.html\"");
             phone.Ok("drawer");
-            phone.Item("ListView", "styles.css");
+            phone.Ok("tap styles.css");
             phone.Until("activity: CodeActivity \"styles.css\"");
             phone.Ok("menu menuRun");
             phone.Until(s => s.Contains("activity: DebugActivity \"index.html\"") && s.Contains("hello_world/index.html"));

@@ -15,7 +15,6 @@ namespace Mikepenz.MaterialDrawer
     {
         internal Drawer(Activity activity, List<IDrawerItem> items, IOnDrawerListener listener)
         {
-            Activity = activity;
             Listener = listener;
             DrawerLayout = new LinearLayout(activity) { Orientation = Orientation.Vertical };
             RecyclerView = new Android.Support.V7.Widget.RecyclerView(activity);
@@ -25,7 +24,6 @@ namespace Mikepenz.MaterialDrawer
             Phone.Drawers[activity] = this;
         }
 
-        internal Activity Activity { get; }
         internal IOnDrawerListener Listener { get; }
         public ViewGroup DrawerLayout { get; }
         public Android.Support.V7.Widget.RecyclerView RecyclerView { get; }
@@ -35,7 +33,6 @@ namespace Mikepenz.MaterialDrawer
         {
             if (IsDrawerOpen) return;
             IsDrawerOpen = true;
-            Phone.OpenDrawer(this);
             Listener?.OnDrawerOpened(DrawerLayout);
         }
 
@@ -43,7 +40,6 @@ namespace Mikepenz.MaterialDrawer
         {
             if (!IsDrawerOpen) return;
             IsDrawerOpen = false;
-            Phone.CloseDrawer(this);
             Listener?.OnDrawerClosed(DrawerLayout);
         }
 

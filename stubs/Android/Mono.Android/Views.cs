@@ -62,7 +62,8 @@ namespace Android.Views
         IOnTouchListener touchListener;
         ViewTreeObserver observer;
 
-        public View(Context context) { Context = context; }
+        // Buttons and text fields take a tap themselves, as does any view given a click handler.
+        public View(Context context) { Context = context; Clickable = this is Android.Widget.Button || this is Android.Widget.EditText; }
         public View(Context context, Android.Util.IAttributeSet attrs) : this(context) { }
         public View(Context context, Android.Util.IAttributeSet attrs, int defStyleAttr) : this(context) { }
         protected View(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) { }
@@ -72,7 +73,7 @@ namespace Android.Views
         public ViewGroup Parent { get; internal set; }
         public bool IsDecor { get; internal set; }
         public bool Enabled { get; set; } = true;
-        public bool Clickable { get; set; } = true;
+        public bool Clickable { get; set; }
         public virtual bool Focusable { get; set; }
         public bool FocusableInTouchMode { get; set; }
         public bool Selected { get; set; }
@@ -99,7 +100,8 @@ namespace Android.Views
 
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
 
-        public event EventHandler Click;
+        EventHandler click;
+        public event EventHandler Click { add { click += value; Clickable = true; } remove => click -= value; }
         public event EventHandler<LongClickEventArgs> LongClick;
         public event EventHandler<FocusChangeEventArgs> FocusChange;
         public event EventHandler<ScrollChangeEventArgs> ScrollChange;
@@ -230,7 +232,7 @@ namespace Android.Views
 
         public virtual bool PerformClick()
         {
-            Click?.Invoke(this, EventArgs.Empty);
+            click?.Invoke(this, EventArgs.Empty);
             return true;
         }
 

@@ -202,6 +202,9 @@ namespace StandIn
         static void Tap(View v)
         {
             if (!v.Enabled) throw new CommandException("'" + (IdName(v) ?? (v as TextView)?.Text) + "' is disabled");
+            // A tap on a list row's content that takes no tap itself is the list's item click.
+            for (var c = v; !c.Clickable && c.Parent != null; c = c.Parent)
+                if (c.Parent is ListView list) { list.PerformItemClick(list.Children.ToList().IndexOf(c)); return; }
             v.Tap();
         }
 

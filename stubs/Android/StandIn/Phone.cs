@@ -40,7 +40,8 @@ namespace StandIn
         internal static IReadOnlyList<Activity> Activities => stack;
         internal static Dialog TopDialog => dialogs.LastOrDefault();
         internal static IReadOnlyList<Dialog> Dialogs => dialogs;
-        internal static Drawer OpenedDrawer { get; private set; }
+        /// <summary>The top activity's drawer when it is open: the only one shown.</summary>
+        internal static Drawer OpenedDrawer => Top != null && Drawers.TryGetValue(Top, out var d) && d.IsDrawerOpen ? d : null;
         internal static readonly Dictionary<Activity, Drawer> Drawers = new Dictionary<Activity, Drawer>();
 
         /// <summary>Starts the UI thread and the activity whose [Activity] has MainLauncher = true.</summary>
@@ -145,7 +146,6 @@ namespace StandIn
             activity.OnDestroy();
             stack.Remove(activity);
             foreach (var d in dialogs.Where(d => d.context == activity).ToList()) dialogs.Remove(d);
-            if (OpenedDrawer?.Activity == activity) OpenedDrawer = null;
             Drawers.Remove(activity);
         }
 
@@ -187,13 +187,6 @@ namespace StandIn
         }
 
         internal static void DismissDialog(Dialog dialog) => dialogs.Remove(dialog);
-
-        internal static void OpenDrawer(Drawer drawer) => OpenedDrawer = drawer;
-
-        internal static void CloseDrawer(Drawer drawer)
-        {
-            if (OpenedDrawer == drawer) OpenedDrawer = null;
-        }
 
         /// <summary>The options menu as the activity makes and prepares it.</summary>
         public static Menu PrepareMenu(Activity activity)
