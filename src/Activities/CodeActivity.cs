@@ -226,6 +226,9 @@ namespace WebShell.Activities
             while (saving)
             {
                 await Task.Delay(200);
+            }
+            if (File.Exists(currentFilePath))
+            {
                 InitEditor(File.ReadAllText(currentFilePath));
             }
         }
@@ -1103,7 +1106,11 @@ namespace WebShell.Activities
             string helloworldpath = Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "WebShell", "examples", "hello_world", "index.html");
             if (!File.Exists(helloworldpath))
             {
-                 SplashActivity.CreateHelloWorldExample();
+                try
+                {
+                    SplashActivity.CreateHelloWorldExample();
+                }
+                catch { }
             }
             string lastSavedSourcePath = settings.GetString("LastSavedSourcePath", helloworldpath);
             if (!File.Exists(lastSavedSourcePath))
@@ -1154,14 +1161,14 @@ namespace WebShell.Activities
                         }
 
 
-                        htmlFileText = htmlFileText.Replace("document.getElementById('textarea').value", "Native.ReadTextFile('" + currentFilePath + "')");
+                        htmlFileText = htmlFileText.Replace("document.getElementById('textarea').value", "Native.ReadTextFile(" + JsonConvert.SerializeObject(currentFilePath) + ")");
                         htmlFileText = htmlFileText.Replace("<textarea id='textarea' style='display:none' readonly='readonly'></textarea>", string.Empty);
                     }
                     else
                     {
                         htmlFileText = htmlFileText.Replace("<textarea id='textarea' style='display:none' readonly='readonly'></textarea>", string.Format("<textarea id='textarea' style='display:none' readonly='readonly'>{0}</textarea>", System.Net.WebUtility.HtmlEncode(code ?? string.Empty)));
                     }
-                    htmlFileText = htmlFileText.Replace("document.getElementById('textarea').value", "Native.ReadTextFile('" + currentFilePath + "')");
+                    htmlFileText = htmlFileText.Replace("document.getElementById('textarea').value", "Native.ReadTextFile(" + JsonConvert.SerializeObject(currentFilePath) + ")");
                     htmlFileText = htmlFileText.Replace("<textarea id='textarea' style='display:none' readonly='readonly'></textarea>", string.Empty);
 
                 }
@@ -1553,7 +1560,16 @@ namespace WebShell.Activities
                     catch
                     {
                         await Task.Delay(1000);
-                        File.WriteAllText(filepath, result);
+                        try
+                        {
+                            File.WriteAllText(filepath, result);
+                        }
+                        catch (Exception exc)
+                        {
+                            saving = false;
+                            CreateNewMessageBox(exc.Message);
+                            return;
+                        }
                     }
                 }
                 else
@@ -1972,8 +1988,16 @@ namespace WebShell.Activities
             if (IsFolder(string.Join("/", new string[] { Path.Combine(dir, child) })))
             {
                 selectedFile = string.Empty;
-                ShowFolder(string.Join("/", new string[] { Path.Combine(dir, child) }));
-                currentPath.Add(child);
+                try
+                {
+                    ShowFolder(string.Join("/", new string[] { Path.Combine(dir, child) }));
+                    currentPath.Add(child);
+                }
+                catch (Exception exc)
+                {
+                    CreateNewMessageBox(exc.Message);
+                    ShowFolder(dir);
+                }
             }
             else
             {
@@ -2044,22 +2068,29 @@ namespace WebShell.Activities
             });
             builder.SetNegativeButton("Rename", (c, args) =>
             {
-                if (!string.IsNullOrWhiteSpace(input.Text))
+                try
                 {
-                    List<string> path2 = currentPath.ToArray().ToList();
-                    string dir = string.Join("/", path2);
-                    dir = Path.Combine(dir, input.Text);
-
-                    if (isFolder)
+                    if (!string.IsNullOrWhiteSpace(input.Text))
                     {
-                        Directory.Move(path, dir);
-                    }
-                    else
-                    {
-                        File.Move(path, dir);
-                    }
+                        List<string> path2 = currentPath.ToArray().ToList();
+                        string dir = string.Join("/", path2);
+                        dir = Path.Combine(dir, input.Text);
 
-                    ShowFolder(string.Join("/", currentPath));
+                        if (isFolder)
+                        {
+                            Directory.Move(path, dir);
+                        }
+                        else
+                        {
+                            File.Move(path, dir);
+                        }
+
+                        ShowFolder(string.Join("/", currentPath));
+                    }
+                }
+                catch (Exception exc)
+                {
+                    CreateNewMessageBox(exc.Message);
                 }
             });
 

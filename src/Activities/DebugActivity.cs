@@ -162,7 +162,7 @@ namespace WebShell.Activities
       webview.PostDelayed(() => {
         try {
           var lP = (RelativeLayout.LayoutParams)webview.LayoutParameters;
-          lP.SetMargins(0, 0, 0, adView.Height);
+          lP.SetMargins(0, 0, 0, adView == null ? 0 : adView.Height);
           webview.LayoutParameters = lP;
 
           RunOnUiThread(async () => {
@@ -171,7 +171,7 @@ namespace WebShell.Activities
           });
 
           var lP2 = (RelativeLayout.LayoutParams)txtConsole.LayoutParameters;
-          lP2.SetMargins(0, 0, 0, adView.Height);
+          lP2.SetMargins(0, 0, 0, adView == null ? 0 : adView.Height);
           txtConsole.LayoutParameters = lP2;
         }
         catch
@@ -301,6 +301,7 @@ namespace WebShell.Activities
             settings += "document.getElementById('editor').style.width='100%';";
           else
             settings += string.Format("document.getElementById('editor').style.width='{0}px';", Resources.DisplayMetrics.WidthPixels * 3);
+          settings += "})();";
 
           jsConsoleInputWebView.EvaluateJavascript(settings, null);
         } catch(Exception)
@@ -461,7 +462,7 @@ namespace WebShell.Activities
                                         "wordWrap: 'off',".Replace("off", WebShellSettings.EnableLineWrapping ? "on" : "off"));
         htmlString = htmlString.Replace("fontSize: 10, /* editor font size */", "fontSize: " + editorFontSizePt + ",");
         htmlString = htmlString.Replace("theme: 'vs-dark', /* editor theme */", "theme: '" + editorTheme + "',");
-        htmlString = htmlString.Replace("<textarea id='textarea' style='display:none' readonly='readonly'></textarea>", string.Format("<textarea id='textarea' style='display:none' readonly='readonly'>{0}</textarea>", code));
+        htmlString = htmlString.Replace("<textarea id='textarea' style='display:none' readonly='readonly'></textarea>", string.Format("<textarea id='textarea' style='display:none' readonly='readonly'>{0}</textarea>", System.Net.WebUtility.HtmlEncode(code)));
         htmlString = htmlString.Replace("var allowEditorInputControl = false;", "var allowEditorInputControl = " + (WebShellSettings.AllowEditorToControlInput.ToString().ToLower()) + ";");
         htmlString = htmlString.Replace("<div id='editor' style='height: 100%'></div>", "<div id='editor' style='height: 5000px'></div>");
         jsConsoleInputWebView.LoadDataWithBaseURL("file:///android_asset/", htmlString, "text/html", "UTF-8", null);
@@ -531,9 +532,9 @@ namespace WebShell.Activities
 
         var editorPrefs = Application.GetSharedPreferences("WebShell", FileCreationMode.Private);
 
-        if(path.EndsWith(".html") && editorPrefs.GetString("lastPath", string.Empty) != path) {
+        if(path != null && path.EndsWith(".html") && editorPrefs.GetString("lastPath", string.Empty) != path) {
           using(var editorPrefsEditor = editorPrefs.Edit()) {
-            editorPrefsEditor.PutString("lastPath", lastPath);
+            editorPrefsEditor.PutString("lastPath", path);
             editorPrefsEditor.Commit();
           }
         }
@@ -674,25 +675,25 @@ namespace WebShell.Activities
         switch(e.KeyCode) {
           case Keycode.DpadUp:
             if(e.IsShiftPressed)
-              webview.EvaluateJavascript("(function() { selectUp();  })();", null);
+              jsConsoleInputWebView.EvaluateJavascript("(function() { selectUp();  })();", null);
             else
               webview.DispatchKeyEvent(new Android.Views.KeyEvent(KeyEventActions.Down, e.KeyCode));
             return true;
           case Keycode.DpadDown:
             if(e.IsShiftPressed)
-              webview.EvaluateJavascript("(function() { selectDown();  })();", null);
+              jsConsoleInputWebView.EvaluateJavascript("(function() { selectDown();  })();", null);
             else
               webview.DispatchKeyEvent(new Android.Views.KeyEvent(KeyEventActions.Down, e.KeyCode));
             return true;
           case Keycode.DpadLeft:
             if(e.IsShiftPressed)
-              webview.EvaluateJavascript("(function() { selectLeft();  })();", null);
+              jsConsoleInputWebView.EvaluateJavascript("(function() { selectLeft();  })();", null);
             else
               webview.DispatchKeyEvent(new Android.Views.KeyEvent(KeyEventActions.Down, e.KeyCode));
             return true;
           case Keycode.DpadRight:
             if(e.IsShiftPressed)
-              webview.EvaluateJavascript("(function() { selectRight();  })();", null);
+              jsConsoleInputWebView.EvaluateJavascript("(function() { selectRight();  })();", null);
             else
               webview.DispatchKeyEvent(new Android.Views.KeyEvent(KeyEventActions.Down, e.KeyCode));
             return true;
@@ -747,7 +748,7 @@ namespace WebShell.Activities
       }
 
       dicInAppKeyboardKeypressTime[symbol] = DateTime.UtcNow;
-      webview.EvaluateJavascript("(function() { insertText('SYMBOL');  })();".Replace("SYMBOL", symbol), null);
+      jsConsoleInputWebView.EvaluateJavascript("(function() { insertText('SYMBOL');  })();".Replace("SYMBOL", symbol), null);
     }
 
     #endregion

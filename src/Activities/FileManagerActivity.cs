@@ -98,11 +98,12 @@ namespace WebShell.Activities {
 
         protected override void OnDestroy() {
             // Closing without choosing still raises OnExit, with a null path; clearing the static
-            // event afterwards stops it from firing again for a later instance.
+            // events afterwards stops them from firing again for a later instance.
             if (OnExit != null) {
                 OnExit(selectedPath);
                 OnExit = null;
             }
+            OnFileSelected = null;
             base.OnDestroy();
         }
 
@@ -236,12 +237,19 @@ namespace WebShell.Activities {
 
         private void Back() {
             entries.Clear();
+            // Stepping up a folder clears the choice, as entering one does.
+            selectedFile = string.Empty;
+            btnChooseFile.Enabled = false;
+            btnChooseFile.Text = this.fileManagerMode == 2 ? "Create and select file" : "Select file";
             // Back is only reached when the joined path differs from root, so there is at least
             // one segment to remove here.
             currentPath.RemoveAt(currentPath.Count - 1);
             string path = string.Join("/", currentPath);
             string[] files = Directory.GetFiles(path);
             string[] dirs = Directory.GetDirectories(path);
+            if (filter != null && filter.Length > 0) {
+                files = files.Where(q => filter.Any(ext => q.EndsWith("." + ext.TrimStart('.')))).ToArray();
+            }
 
             foreach (var item in dirs) {
                 Entry e = new Entry();
@@ -339,10 +347,10 @@ namespace WebShell.Activities {
             if (filter != null && filter.Length > 0) {
                 IEnumerable<string> x = new List<string>();
                 foreach (var ext in filter) {
-                    // Each extension is matched both with and without a dot, so "cs" and ".cs" in
-                    // the filter give the same result; Distinct keeps a file that matches two
-                    // extensions from being listed twice.
-                    x = x.Concat(files.Where(q => q.EndsWith("." + ext) || q.EndsWith(ext))).Distinct();
+                    // Each extension is matched after one dot, so "cs" and ".cs" in the filter give
+                    // the same result; Distinct keeps a file that matches two extensions from being
+                    // listed twice.
+                    x = x.Concat(files.Where(q => q.EndsWith("." + ext.TrimStart('.')))).Distinct();
                 }
                 files = x.ToArray();
             }
@@ -373,12 +381,19 @@ namespace WebShell.Activities {
             string name = entries[e.Position].Name;
             var fName = string.Join("/", new string[] { Path.Combine(path, name) });
             // The folder is shown before its name is pushed onto currentPath, so if ShowFolder
-            // throws on an unreadable folder, currentPath still points at the parent.
+            // throws on an unreadable or vanished folder, the error is shown and the parent,
+            // which currentPath still points at, is listed again.
             if (IsFolder(fName)) {
                 // Entering a folder clears the choice, which disables the choose button below.
                 selectedFile = string.Empty;
-                ShowFolder(string.Join("/", new string[] { Path.Combine(path, name) }));
-                currentPath.Add(name);
+                try {
+                    ShowFolder(string.Join("/", new string[] { Path.Combine(path, name) }));
+                    currentPath.Add(name);
+                }
+                catch (Exception ex) {
+                    this.CreateNewMessageBox(ex.Message);
+                    ShowFolder(path);
+                }
             }
             else {
                 selectedFile = entries[e.Position].Name;
@@ -432,19 +447,24 @@ namespace WebShell.Activities {
                 }
             });
             builder.SetNegativeButton("Rename", (c, q) => {
-                // The new name is placed in the same folder; unlike Delete, a failing move is not
-                // caught here.
-                if (!string.IsNullOrWhiteSpace(input.Text)) {
-                    List<string> paths = currentPath.ToArray().ToList();
-                    var cPath = string.Join("/", paths);
-                    cPath = Path.Combine(cPath, input.Text);
-                    if (isFolder) {
-                        Directory.Move(path, cPath);
+                // The new name is placed in the same folder; as with Delete, a failing move is
+                // shown in a message box.
+                try {
+                    if (!string.IsNullOrWhiteSpace(input.Text)) {
+                        List<string> paths = currentPath.ToArray().ToList();
+                        var cPath = string.Join("/", paths);
+                        cPath = Path.Combine(cPath, input.Text);
+                        if (isFolder) {
+                            Directory.Move(path, cPath);
+                        }
+                        else {
+                            System.IO.File.Move(path, cPath);
+                        }
+                        ShowFolder(string.Join("/", currentPath));
                     }
-                    else {
-                        System.IO.File.Move(path, cPath);
-                    }
-                    ShowFolder(string.Join("/", currentPath));
+                }
+                catch (Exception ex) {
+                    this.CreateNewMessageBox(ex.Message);
                 }
             });
             builder.SetNeutralButton("Cancel", (c, v) => {

@@ -55,7 +55,13 @@ namespace WebShell.Activities
 
                 string directory = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
                 string helloWorldExample = System.IO.Path.Combine(directory, "WebShell", "examples", "hello_world");
-                if (!System.IO.Directory.Exists(helloWorldExample)) CreateHelloWorldExample();
+                try
+                {
+                    if (!System.IO.Directory.Exists(helloWorldExample)) CreateHelloWorldExample();
+                }
+                catch (Exception)
+                {
+                }
                 StartActivity(new Intent(this, typeof(CodeActivity)));
                 await Task.Delay(2000);
                 Finish();

@@ -30,7 +30,11 @@ namespace WebShell.Common
 
         public override void OnGeolocationPermissionsShowPrompt(string origin, GeolocationPermissions.ICallback callback)
         {
-            callback.Invoke(origin, true, false);
+            new AlertDialog.Builder(Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity)
+            .SetMessage(origin + " wants to use your location")
+            .SetPositiveButton("Allow", (dlg, which) => callback.Invoke(origin, true, false))
+            .SetNegativeButton("Deny", (dlg, which) => callback.Invoke(origin, false, false))
+            .SetCancelable(false).Show();
         }
 
         public override bool OnJsAlert(WebView view, string url, string message, JsResult result)

@@ -179,12 +179,13 @@ namespace WebShell.Common
             RunOnUiThread(() =>
             {
                 AlertDialog.Builder builder = new AlertDialog.Builder(this);
+                AlertDialog box = null;
 
                 builder.SetPositiveButton("OK", (c, e) =>
                 {
                     try
                     {
-                        dialog.Dismiss();
+                        box.Dismiss();
                     }
                     catch { }
                 });
@@ -202,7 +203,7 @@ namespace WebShell.Common
 
                 builder.SetMessage(message);
 
-                dialog = builder.Create();
+                dialog = box = builder.Create();
                 dialog.DismissEvent += (sdr, args) =>
                 {
                     try

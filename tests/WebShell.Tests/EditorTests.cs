@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -41,6 +42,20 @@ namespace WebShell.Tests
             phone.Ok("type d");
             phone.Ok("menu menuSave");
             phone.FileUntil(index, t => t == "ab\nd" + original);
+
+            // A file that cannot be written: the error is shown, and the app goes on.
+            Process.Start("chattr", new[] { "+i", index }).WaitForExit();
+            try
+            {
+                phone.Ok("type e");
+                phone.Ok("key S ctrl");
+                Assert.Contains("denied", phone.Until("dialog: \"Error\""));
+                phone.Ok("dialog positive");
+            }
+            finally
+            {
+                Process.Start("chattr", new[] { "-i", index }).WaitForExit();
+            }
         }
 
         [Fact]

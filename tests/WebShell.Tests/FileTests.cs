@@ -59,6 +59,20 @@ namespace WebShell.Tests
             var root = phone.Ok("show");
             Assert.Contains("FileManagerActivity", root);
             Assert.Contains("site", PhoneSession.Rows(root));
+            // Stepping up drops the file chosen in the folder below.
+            Assert.Contains("Button btnChoose \"Create and select file\" disabled", root);
+
+            // A name that is taken, or a folder gone from the card, is an error, and the list is made anew.
+            phone.Item("listView1", "site", longPress: true);
+            phone.Ok("text EditText WebShell");
+            phone.Ok("dialog negative");
+            Assert.Contains("already exists", phone.Ok("show"));
+            phone.Ok("dialog positive");
+            Directory.Delete(Path.Combine(phone.Storage, "site"));
+            phone.Item("listView1", "site");
+            Assert.Contains("dialog: \"Error\"", phone.Ok("show"));
+            phone.Ok("dialog positive");
+            Assert.Equal(new[] { "WebShell" }, PhoneSession.Rows(phone.Ok("show")));
             phone.Ok("back");
             phone.Until("activity: CodeActivity \"index.html\"");
         }
@@ -88,6 +102,11 @@ namespace WebShell.Tests
             Assert.Contains("app.js", rows);
             Assert.True(rows.IndexOf("lib") < rows.IndexOf("app.js"));
 
+            phone.Item("ListView", "app.js", longPress: true);
+            phone.Ok("text EditText index.html");
+            phone.Ok("dialog negative");
+            Assert.Contains("already exists", phone.Ok("show"));
+            phone.Ok("dialog positive");
             phone.Item("ListView", "app.js", longPress: true);
             phone.Ok("text EditText main.js");
             phone.Ok("dialog negative");

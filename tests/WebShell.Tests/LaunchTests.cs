@@ -37,6 +37,16 @@ namespace WebShell.Tests
                 again.Ok("wait 500");
                 Assert.DoesNotContain("dialog:", again.Ok("show"));
             }
+
+            // Storage the example cannot be written to: the editor opens with the built-in example.
+            var card = Path.Combine(Path.GetTempPath(), "webshell-tests", System.Guid.NewGuid().ToString("N"), "sdcard");
+            Directory.CreateDirectory(card);
+            File.WriteAllText(Path.Combine(card, "WebShell"), "");
+            using (var unwritable = new PhoneSession(card))
+            {
+                unwritable.Until("activity: CodeActivity");
+                unwritable.UntilOk("click .view-lines ::-p-text(setText)");
+            }
         }
     }
 }

@@ -24,10 +24,22 @@ namespace WebShell.Tests
             phone.Until("MyWebView consoleJsWebView url file:///android_asset/");
             phone.UntilOk("click #editor .view-lines");
             phone.Until("EditorInputEditText editorInput focused");
-            phone.Ok("type document.getElementById(\"hello\").innerHTML");
+            phone.Ok("type '&lt;");
+            phone.Ok("key Tab");
+            phone.Ok("type '+document.getElementById(\"hello\").innerHTML");
             phone.Ok("wait 500");
             phone.Ok("menu menu_debug_menu_action_evaljs");
-            phone.Until("EditText debugOutput \"Hello world\\n\"");
+            phone.Until("EditText debugOutput \"&lt;\tHello world\\n\"");
+            phone.Ok("menu menu_debug_menu_action_clear_console");
+            // Turning the phone makes the console's editor anew with its text as typed.
+            phone.Ok("rotate");
+            phone.Ok("wait 3000");
+            for (int i = 0; i < 10 && !phone.Ok("show").Contains("&lt;\tHello world"); i++)
+            {
+                phone.Ok("menu menu_debug_menu_action_evaljs");
+                phone.Ok("wait 1500");
+            }
+            phone.Until("EditText debugOutput \"&lt;\tHello world\\n");
             phone.Ok("menu menu_debug_menu_action_clear_console");
             Assert.Contains("EditText debugOutput\n", phone.Ok("show").Replace("\r", ""));
 
