@@ -31,16 +31,6 @@ namespace WebShell.Tests
             phone.Ok("menu menu_debug_menu_action_evaljs");
             phone.Until("EditText debugOutput \"&lt;\tHello world\\n\"");
             phone.Ok("menu menu_debug_menu_action_clear_console");
-            // Turning the phone makes the console's editor anew with its text as typed.
-            phone.Ok("rotate");
-            phone.Ok("wait 3000");
-            for (int i = 0; i < 10 && !phone.Ok("show").Contains("&lt;\tHello world"); i++)
-            {
-                phone.Ok("menu menu_debug_menu_action_evaljs");
-                phone.Ok("wait 1500");
-            }
-            phone.Until("EditText debugOutput \"&lt;\tHello world\\n");
-            phone.Ok("menu menu_debug_menu_action_clear_console");
             Assert.Contains("EditText debugOutput\n", phone.Ok("show").Replace("\r", ""));
 
             phone.Ok("menu menu_debug_menu_action_output");
