@@ -272,7 +272,7 @@ namespace WebShell.Activities
             inputManager.HideSoftInputFromWindow(WebShellSettings.AllowEditorToControlInput ? webview.WindowToken : txtEditorInput.WindowToken, HideSoftInputFlags.None);
 
             var valCal = new WebShell.Common.ValueCallback();
-            valCal.OnValueReceived += async (snder, e) =>
+            valCal.OnValueReceived += async (sdr, e) =>
             {
                 try
                 {
@@ -709,27 +709,27 @@ namespace WebShell.Activities
             linQuickBar.RemoveAllViews();
 
             var prefs = GetSharedPreferences("WebShell", FileCreationMode.Private);
-            var jsonStr = prefs.GetString("QuickBarSymbolStr", string.Empty);
+            var eolDelimitedSymbolString = prefs.GetString("QuickBarSymbolStr", string.Empty);
 
-            if (string.IsNullOrWhiteSpace(jsonStr))
+            if (string.IsNullOrWhiteSpace(eolDelimitedSymbolString))
             {
                 using (var stream = this.Assets.Open("quick_bar_defaults.txt"))
                 {
                     using (var reader = new StreamReader(stream))
                     {
-                        jsonStr = reader.ReadToEnd();
+                        eolDelimitedSymbolString = reader.ReadToEnd();
                     }
                 }
             }
 
-            string[] defaultSymbols = jsonStr.Replace("\r\n", "\n").Split('\n');
+            string[] symbols = eolDelimitedSymbolString.Replace("\r\n", "\n").Split('\n');
 
             float fontScale = prefs.GetFloat("QuickBarSymbolFontSizeMultiplier", 1.25f);
 
-            float newSizeInSpPixels = (btnCreateShortcut.TextSize * fontScale);
-            for (int i = 0; i < defaultSymbols.Length; i++)
+            float newSizeInPixels = (btnCreateShortcut.TextSize * fontScale);
+            for (int i = 0; i < symbols.Length; i++)
             {
-                string value = defaultSymbols[i].Trim();
+                string value = symbols[i].Trim();
                 if (!string.IsNullOrWhiteSpace(value))
                 {
                     var btn = new Button(this, null, Resource.Attribute.toolbarButtonStyle);
@@ -745,7 +745,7 @@ namespace WebShell.Activities
 
                     btn.SetTypeface(btn.Typeface, TypefaceStyle.Bold);
                     btn.Text = "  " + value + "  ";
-                    btn.SetTextSize(ComplexUnitType.Px, newSizeInSpPixels); // height
+                    btn.SetTextSize(ComplexUnitType.Px, newSizeInPixels); // height
                     btn.Click += (sdr, args) =>
                     {
                         string strValue = ((Button)sdr).Text.Trim();
@@ -918,10 +918,10 @@ namespace WebShell.Activities
                     ignoreClick = false;
                     return;
                 }
-                LinearLayout.LayoutParams oldLayoutParams = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, 1);
+                LinearLayout.LayoutParams layoutParamsEmptyView = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, 1);
                 txtEditorInput.SetMinHeight(1);
                 txtEditorInput.SetMaxHeight(1);
-                txtEditorInput.LayoutParameters = oldLayoutParams;
+                txtEditorInput.LayoutParameters = layoutParamsEmptyView;
                 txtEditorInput.SetSelection(txtEditorInput.Text.Length);
                 txtEditorInput.SetSingleLine(false);
 
@@ -1807,8 +1807,8 @@ namespace WebShell.Activities
             relLay.AddView(baseLayout);
 
             lstView = new ListView(this);
-            RelativeLayout.LayoutParams imglayOutFilter = new RelativeLayout.LayoutParams(Android.Views.ViewGroup.LayoutParams.MatchParent, Android.Views.ViewGroup.LayoutParams.MatchParent);
-            lstView.LayoutParameters = imglayOutFilter;
+            RelativeLayout.LayoutParams lstViewLayoutParams = new RelativeLayout.LayoutParams(Android.Views.ViewGroup.LayoutParams.MatchParent, Android.Views.ViewGroup.LayoutParams.MatchParent);
+            lstView.LayoutParameters = lstViewLayoutParams;
 
             baseLayout.AddView(lstView);
 

@@ -410,7 +410,7 @@ namespace WebShell.Activities
       bool success = false;
       var valCal = new ValueCallback();
 
-      valCal.OnValueReceived += (snder, e) => {
+      valCal.OnValueReceived += (sdr, e) => {
         if(e == null || e == "null" || e == "\"null\"") {
           return;
         }

@@ -48,8 +48,8 @@ namespace WebShell.Activities {
             SetContentView(Resource.Layout.file_manager_activity);
             var toolbar = FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.toolbar1);
             SetSupportActionBar(toolbar);
-            var btnSd = FindViewById<Button>(Resource.Id.btnSdcard);
-            var btnInternalStorage = FindViewById<Button>(Resource.Id.btnInternal);
+            var btnNewFile = FindViewById<Button>(Resource.Id.btnSdcard);
+            var btnNewFolder = FindViewById<Button>(Resource.Id.btnInternal);
             btnChooseFile = FindViewById<Button>(Resource.Id.btnChoose);
             this.btnChooseFile.Click += BtnChooseFile_Click;
             btnChooseFile.Enabled = false;
@@ -73,13 +73,13 @@ namespace WebShell.Activities {
                 this.btnChooseFile.Text = $"Create and select file";
             }
 
-            // The buttons named for the card and internal storage open the new file and new folder
-            // dialogs, not the storage locations.
-            btnSd.Click += (c, e) => {
+            // The buttons whose ids name the card and internal storage open the new file and new
+            // folder dialogs, not the storage locations.
+            btnNewFile.Click += (c, e) => {
                 Create(true);
             };
 
-            btnInternalStorage.Click += (c, e) => {
+            btnNewFolder.Click += (c, e) => {
                 Create(false);
             };
 

@@ -47,7 +47,7 @@ namespace WebShell.Common
                     {
                         ad = new AlertDialog.Builder(Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity)
                         .SetMessage(message)
-                        .SetPositiveButton("OK", (diadlglg, which) =>
+                        .SetPositiveButton("OK", (dlg, which) =>
                         {
                             ad.Dismiss();
                             result.Cancel();

@@ -88,13 +88,13 @@ namespace WebShell.Common
             try
             {
 
-                PermissionStatus wesS = await Plugin.Permissions.CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Storage);
-                if (wesS != PermissionStatus.Granted)
+                PermissionStatus status = await Plugin.Permissions.CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Storage);
+                if (status != PermissionStatus.Granted)
                 {
                     await Plugin.Permissions.CrossPermissions.Current.ShouldShowRequestPermissionRationaleAsync(Permission.Storage);
-                    var wesR = await Plugin.Permissions.CrossPermissions.Current.RequestPermissionsAsync(Permission.Storage);
-                    if (wesR.ContainsKey(Permission.Storage))
-                        wesS = wesR[Permission.Storage];
+                    var results = await Plugin.Permissions.CrossPermissions.Current.RequestPermissionsAsync(Permission.Storage);
+                    if (results.ContainsKey(Permission.Storage))
+                        status = results[Permission.Storage];
                 }
             }
             catch (Exception)
