@@ -31,7 +31,7 @@ namespace WebShell.Activities
             webview.SetWebViewClient(new WebViewClient());
             webview.SetWebChromeClient(new WebChromeClient());
             // Transparent background so the page's semi-transparent black shows over the activity.
-            webview.SetBackgroundColor(new Color(0, 0, 0, 0));
+            webview.SetBackgroundColor(Color.Transparent);
 
             // The builder is a field, so clearing it stops a second OnCreate from appending the
             // page twice.

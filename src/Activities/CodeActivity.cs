@@ -495,7 +495,7 @@ namespace WebShell.Activities
         {
             try
             {
-                KeyEvent shiftPressEvent = new KeyEvent(0, 0, KeyEventActions.Down, Keycode.ShiftLeft, 0, 0);
+                KeyEvent shiftPressEvent = new KeyEvent(0, 0, KeyEventActions.Down, Keycode.ShiftLeft, 0, MetaKeyStates.None);
                 shiftPressEvent.Dispatch(view);
             }
             catch (Exception exc)
@@ -512,7 +512,7 @@ namespace WebShell.Activities
         {
             if (oldY > newY && newY == 0) // reset scroll
             {
-                if (oldY > 200 || new TimeSpan(DateTime.UtcNow.Subtract(lastHandledScrollTime).Ticks).TotalMilliseconds > 200)
+                if (oldY > 200 || DateTime.UtcNow.Subtract(lastHandledScrollTime).TotalMilliseconds > 200)
                 {
                     webview.ScrollTo(webview.ScrollX, oldY);
                     return;
@@ -584,7 +584,7 @@ namespace WebShell.Activities
             {
                 if (WebShellSettings.ShowAds)
                 {
-                    if (new TimeSpan(DateTime.UtcNow.Subtract(lastCompileTimeShowInterstitial).Ticks).TotalSeconds > 210)
+                    if (DateTime.UtcNow.Subtract(lastCompileTimeShowInterstitial).TotalSeconds > 210)
                     {
                         LoadInterstitial();
                     }
@@ -639,7 +639,7 @@ namespace WebShell.Activities
 
             if (WebShellSettings.ShowAds)
             {
-                if (new TimeSpan(DateTime.UtcNow.Subtract(lastCompileTimeShowInterstitial).Ticks).TotalSeconds > 180)
+                if (DateTime.UtcNow.Subtract(lastCompileTimeShowInterstitial).TotalSeconds > 180)
                 {
                     try
                     {
@@ -679,7 +679,7 @@ namespace WebShell.Activities
             }
 
             AdRequest adRequest = builder.Build();
-            interstitialAd.LoadAd(builder.Build());
+            interstitialAd.LoadAd(adRequest);
         }
 
         async void ShowInterstitial()
@@ -1211,7 +1211,7 @@ namespace WebShell.Activities
                 await Task.Delay(5);
                 CloseOptionsMenu();
 
-                View focusItem = WebShellSettings.AllowEditorToControlInput == false ? (View)txtEditorInput : (CurrentFocus == null ? webview : CurrentFocus);
+                View focusItem = WebShellSettings.AllowEditorToControlInput == false ? txtEditorInput : (CurrentFocus == null ? webview : CurrentFocus);
                 if (!focusItem.IsFocused)
                 {
                     focusItem.RequestFocus();
@@ -1699,8 +1699,7 @@ namespace WebShell.Activities
         {
             try
             {
-                var uiOptions = (int)Window.DecorView.SystemUiVisibility;
-                var newUiOptions = (int)uiOptions;
+                var newUiOptions = (int)Window.DecorView.SystemUiVisibility;
                 newUiOptions |= (int)SystemUiFlags.LowProfile;
                 newUiOptions |= (int)SystemUiFlags.HideNavigation;
                 newUiOptions |= (int)SystemUiFlags.Immersive;
@@ -1751,7 +1750,7 @@ namespace WebShell.Activities
                     drawer.SetSelection(1, false);
                 }
 
-                drawer.UpdateBadge(1, new StringHolder(badge + "" ?? ""));
+                drawer.UpdateBadge(1, new StringHolder(badge.ToString()));
             }
             catch (Exception exc)
             {
@@ -1797,7 +1796,7 @@ namespace WebShell.Activities
             var btnCreateFile = new Button(this);
             btnCreateFile.Text = "Create file";
             btnCreateFile.LayoutParameters = new LinearLayout.LayoutParams(0, ViewGroup.LayoutParams.WrapContent) { Weight = 1 };
-            btnBack.Click += (BtnBack_Click);
+            btnBack.Click += BtnBack_Click;
             btnCreateFile.Click += BtnCreateFile_Click;
             btnCreateFolder.Click += BtnCreateFolder_Click;
             linUpper.AddView(btnCreateFolder);
@@ -1985,12 +1984,12 @@ namespace WebShell.Activities
             string child = entries[e.Position].Name;
 
 
-            if (IsFolder(string.Join("/", new string[] { Path.Combine(dir, child) })))
+            if (IsFolder(Path.Combine(dir, child)))
             {
                 selectedFile = string.Empty;
                 try
                 {
-                    ShowFolder(string.Join("/", new string[] { Path.Combine(dir, child) }));
+                    ShowFolder(Path.Combine(dir, child));
                     currentPath.Add(child);
                 }
                 catch (Exception exc)
@@ -2072,17 +2071,15 @@ namespace WebShell.Activities
                 {
                     if (!string.IsNullOrWhiteSpace(input.Text))
                     {
-                        List<string> path2 = currentPath.ToArray().ToList();
-                        string dir = string.Join("/", path2);
-                        dir = Path.Combine(dir, input.Text);
+                        string newPath = Path.Combine(string.Join("/", currentPath), input.Text);
 
                         if (isFolder)
                         {
-                            Directory.Move(path, dir);
+                            Directory.Move(path, newPath);
                         }
                         else
                         {
-                            File.Move(path, dir);
+                            File.Move(path, newPath);
                         }
 
                         ShowFolder(string.Join("/", currentPath));

@@ -117,7 +117,7 @@ namespace WebShell.Activities
         webview.RequestFocus();
         await Task.Delay(50);
         var imm = (InputMethodManager)GetSystemService(Context.InputMethodService);
-        imm.HideSoftInputFromWindow(webview.WindowToken, 0);
+        imm.HideSoftInputFromWindow(webview.WindowToken, HideSoftInputFlags.None);
       });
 
       if(WebShellSettings.ShowAds && WebShellSettings.InAppBillingsInited)
@@ -211,7 +211,7 @@ namespace WebShell.Activities
         try {
           e = Regex.Unescape(e);
         } catch { }
-        txtConsole.Append("" + e + "\n");
+        txtConsole.Append(e + "\n");
       };
 
       jsConsoleInputWebView.EvaluateJavascript("(function() { return editor.getValue(); })();", vc);
@@ -368,7 +368,7 @@ namespace WebShell.Activities
         jsConsoleInputWebView.EvaluateJavascript("(function() { document.getElementById('selectTable').style.display='inline'; })();", null);
         await Task.Delay(125);
         var imm = (InputMethodManager)GetSystemService(InputMethodService);
-        imm.HideSoftInputFromWindow(txtEditorInput.WindowToken, 0);
+        imm.HideSoftInputFromWindow(txtEditorInput.WindowToken, HideSoftInputFlags.None);
       }
       selectWidgetVisible = !selectWidgetVisible;
     }
@@ -479,7 +479,7 @@ namespace WebShell.Activities
         webview.RequestFocus();
         await Task.Delay(50);
         var imm = (InputMethodManager)GetSystemService(InputMethodService);
-        imm.HideSoftInputFromWindow(webview.WindowToken, 0);
+        imm.HideSoftInputFromWindow(webview.WindowToken, HideSoftInputFlags.None);
       });
 
       if(WebShellSettings.ShowAds && WebShellSettings.InAppBillingsInited)
@@ -580,9 +580,8 @@ namespace WebShell.Activities
 
       if(webview.Url != path) {
         webview.ClearHistory();
-        var loadPath = path;
         headers.Add("Content-Type", "text/html; charset=UTF-8");
-        webview.LoadUrl("file:///" + loadPath, headers);
+        webview.LoadUrl("file:///" + path, headers);
       } else {
         webview.Reload();
         webview.ClearHistory();
@@ -646,7 +645,7 @@ namespace WebShell.Activities
           break;
         case Resource.Id.menu_debug_menu_action_stop_exec:
           Finish();
-          ((Activity)CodeActivity.codeActivity).Finish();
+          CodeActivity.codeActivity.Finish();
           break;
         case Resource.Id.menu_debug_menu_action_evaljs:
           EvalJs();
@@ -757,7 +756,7 @@ namespace WebShell.Activities
 
     public void OnGlobalLayout()
     {
-      RelativeLayout layout = (RelativeLayout)FindViewById<RelativeLayout>(Resource.Id.debug_layout_root);
+      RelativeLayout layout = FindViewById<RelativeLayout>(Resource.Id.debug_layout_root);
       ViewObserver keyboardHeightProvider = new ViewObserver(layout);
       keyboardHeightProvider.OnKeyboardStateChanged += (sender, args) => {
         if(args.Shown) {

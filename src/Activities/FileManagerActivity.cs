@@ -379,7 +379,7 @@ namespace WebShell.Activities {
         private void Lv_ItemClick(object sender, AdapterView.ItemClickEventArgs e) {
             var path = string.Join("/", currentPath);
             string name = entries[e.Position].Name;
-            var fName = string.Join("/", new string[] { Path.Combine(path, name) });
+            var fName = Path.Combine(path, name);
             // The folder is shown before its name is pushed onto currentPath, so if ShowFolder
             // throws on an unreadable or vanished folder, the error is shown and the parent,
             // which currentPath still points at, is listed again.
@@ -387,7 +387,7 @@ namespace WebShell.Activities {
                 // Entering a folder clears the choice, which disables the choose button below.
                 selectedFile = string.Empty;
                 try {
-                    ShowFolder(string.Join("/", new string[] { Path.Combine(path, name) }));
+                    ShowFolder(fName);
                     currentPath.Add(name);
                 }
                 catch (Exception ex) {
@@ -451,14 +451,12 @@ namespace WebShell.Activities {
                 // shown in a message box.
                 try {
                     if (!string.IsNullOrWhiteSpace(input.Text)) {
-                        List<string> paths = currentPath.ToArray().ToList();
-                        var cPath = string.Join("/", paths);
-                        cPath = Path.Combine(cPath, input.Text);
+                        var newPath = Path.Combine(string.Join("/", currentPath), input.Text);
                         if (isFolder) {
-                            Directory.Move(path, cPath);
+                            Directory.Move(path, newPath);
                         }
                         else {
-                            System.IO.File.Move(path, cPath);
+                            System.IO.File.Move(path, newPath);
                         }
                         ShowFolder(string.Join("/", currentPath));
                     }

@@ -173,8 +173,8 @@ namespace WebShell.Activities
                 }
             };
 
-            txtMul.LayoutParameters = new LinearLayout.LayoutParams(-1, -2);
-            sldMul.LayoutParameters = new LinearLayout.LayoutParams(-1, -2);
+            txtMul.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
+            sldMul.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
 
             lyt.AddView(sldMul);
             lyt.AddView(txtMul);

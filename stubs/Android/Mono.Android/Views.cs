@@ -35,8 +35,6 @@ namespace Android.Views
         {
             Action = action; KeyCode = code; MetaState = metaState;
         }
-        public KeyEvent(long downTime, long eventTime, KeyEventActions action, Keycode code, int repeat, int metaState)
-            : this(downTime, eventTime, action, code, repeat, (MetaKeyStates)metaState) { }
         public KeyEventActions Action { get; }
         public Keycode KeyCode { get; }
         public MetaKeyStates MetaState { get; }
