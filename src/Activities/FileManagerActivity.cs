@@ -236,7 +236,6 @@ namespace WebShell.Activities {
         }
 
         private void Back() {
-            entries.Clear();
             // Stepping up a folder clears the choice, as entering one does.
             selectedFile = string.Empty;
             btnChooseFile.Enabled = false;
@@ -244,36 +243,7 @@ namespace WebShell.Activities {
             // Back is only reached when the joined path differs from root, so there is at least
             // one segment to remove here.
             currentPath.RemoveAt(currentPath.Count - 1);
-            string path = string.Join("/", currentPath);
-            string[] files = Directory.GetFiles(path);
-            string[] dirs = Directory.GetDirectories(path);
-            if (filter != null && filter.Length > 0) {
-                files = files.Where(q => filter.Any(ext => q.EndsWith("." + ext.TrimStart('.')))).ToArray();
-            }
-
-            foreach (var item in dirs) {
-                Entry e = new Entry();
-                e.Name = new FileInfo(item).Name;
-                // Names starting with a dot are hidden, matching the usual hidden file rule on
-                // Android.
-                if (!e.Name.StartsWith(".")) {
-                    e.isFolder = IsFolder(item);
-                    e.Icon = e.isFolder ? Resource.Drawable.folder : Resource.Drawable.file;
-                    entries.Add(e);
-                }
-            }
-            foreach (var item in files) {
-                Entry e = new Entry();
-                e.Name = new FileInfo(item).Name;
-                if (!e.Name.StartsWith(".")) {
-                    e.isFolder = IsFolder(item);
-                    e.Icon = e.isFolder ? Resource.Drawable.folder : Resource.Drawable.file;
-                    entries.Add(e);
-                }
-            }
-            adapter = new MyAdapter(this, Resource.Layout.listview, entries);
-            lv.Adapter = adapter;
-            return;
+            ShowFolder(string.Join("/", currentPath));
         }
 
         private void CreateNewMessageBox(string message = null, string title = null) {
@@ -357,6 +327,8 @@ namespace WebShell.Activities {
             foreach (var item in dirs) {
                 Entry e = new Entry();
                 e.Name = new FileInfo(item).Name;
+                // Names starting with a dot are hidden, matching the usual hidden file rule on
+                // Android.
                 if (!e.Name.StartsWith(".")) {
                     e.isFolder = IsFolder(item);
                     e.Icon = e.isFolder ? Resource.Drawable.folder : Resource.Drawable.file;
